@@ -1549,21 +1549,33 @@ namespace TrainInfo
         /// <param name="ps"></param>
         public static void updateTrainSchedule(DataGridView view, int type, String sql, params object[] ps)
         {
+            OleDbCommand cmd = new OleDbCommand(sql, dataConn);
+
+            for (int i = 0; i < ps.Length; i += 2)
+            {
+                cmd.Parameters.Add(new OleDbParameter((String)ps[i], ps[i + 1]));
+            }
+
+            OleDbDataReader reader = cmd.ExecuteReader();
+
             if (type == 1)
             {
+                DataTable data = new DataTable();
+                data.Columns.Add("zx", typeof(int));
+                data.Columns.Add("zm", typeof(String));
+                data.Columns.Add("ds", typeof(String));
+                data.Columns.Add("fs", typeof(String));
+                data.Columns.Add("ls", typeof(String));
 
+                while (reader.Read())
+                {
+                    data.Rows.Add(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(3), reader.GetString(4));
+                }
+
+                view.DataSource = data;
             }
             else if (type == 2)
             {
-                OleDbCommand cmd = new OleDbCommand(sql, dataConn);
-
-                for (int i = 0; i < ps.Length; i += 2)
-                {
-                    cmd.Parameters.Add(new OleDbParameter((String)ps[i], ps[i + 1]));
-                }
-
-                OleDbDataReader reader = cmd.ExecuteReader();
-
                 DataTable data = new DataTable();
                 data.Columns.Add("id", typeof(int));
                 data.Columns.Add("checi", typeof(String));
