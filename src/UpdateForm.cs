@@ -109,20 +109,17 @@ namespace TrainInfo
         {
             try
             {
-                WebClient client = new WebClient();
-                if (isCheck && Convert.ToInt32(client.DownloadString(checkUrl).Trim()) <= currVersion)
+                using (WebClient client = new WebClient())
                 {
-                    this.BeginInvoke(new MethodInvoker(noNewVersion));
-                    return;
-                }
+                    if (isCheck && Convert.ToInt32(client.DownloadString(checkUrl).Trim()) <= currVersion)
+                    {
+                        this.BeginInvoke(new MethodInvoker(noNewVersion));
+                        return;
+                    }
 
-                UpdateDataPackageDelegate d = new UpdateDataPackageDelegate(saveDataPackage);
-                using (Stream inStream = client.OpenRead(updateDataUrl))
-                {
-                    d(inStream);
+                    byte[] data = client.DownloadData(updateDataUrl);
+                    this.BeginInvoke(new UpdateDataPackageDelegate(saveDataPackage), new object[] { new MemoryStream(data) });
                 }
-                client.Dispose();
-                this.BeginInvoke(new UpdateCompleteDelegate(updateComplete));
             }
             catch (Exception)
             {
@@ -133,12 +130,14 @@ namespace TrainInfo
         /// <summary>
         /// 保存数据更新包，并留下更新标记，重启时解压
         /// </summary>
-        private static void saveDataPackage(Stream inStream)
+        private void saveDataPackage(Stream inStream)
         {
             FileStream ofs = File.Create("update.zip");
             StreamUtils.Copy(inStream, ofs, new Byte[2048]);
             ofs.Close();
             File.WriteAllText("train_update.txt", "");
+
+            this.BeginInvoke(new UpdateCompleteDelegate(updateComplete));
         }
 
         private void updateComplete()
