@@ -40,7 +40,6 @@ namespace TrainInfo
             this.okButton.TabIndex = 0;
             this.okButton.Text = "确定";
             this.okButton.UseVisualStyleBackColor = true;
-            this.okButton.Click += new EventHandler(this.okButton_Click);
             base.AcceptButton = this.okButton;
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
@@ -57,11 +56,6 @@ namespace TrainInfo
             this.Text = "关于";
             base.ResumeLayout(false);
             base.PerformLayout();
-        }
-
-        private void okButton_Click(object sender, EventArgs e)
-        {
-            this.Close();
         }
     }
 }
