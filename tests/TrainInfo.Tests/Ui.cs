@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using TrainInfo;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
