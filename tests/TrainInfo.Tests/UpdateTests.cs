@@ -24,7 +24,7 @@ namespace TrainInfo.Tests
         }
 
         [Fact]
-        public void AdsAreSavedForTheNextStart()
+        public void AdsAreDownloadedAndWrittenAsTheAdTable()
         {
             File.WriteAllText(Path.Combine(env.ServerDir, "ads.json"), "[{\"Id\":7,\"Type\":2,\"Url\":\"http://ad.example/7\",\"Image_type\":\"png\"},"
                 + "{\"Id\":8,\"Type\":1,\"Title\":\"订票指南\",\"Url\":\"http://ad.example/8\"},{\"Id\":9,\"Type\":3,\"Script\":\"<script>var ad=9;</script>\"}]");
