@@ -85,7 +85,7 @@ namespace TrainInfo
                     {
                         ZipEntry ze = zf.GetEntry("ejourney.dll");
                         Stream inStm = zf.GetInputStream(ze.ZipFileIndex);
-                        FileStream ofs = File.OpenWrite(dbFile + "\\ejourney.dll");
+                        FileStream ofs = File.Create(dbFile + "\\ejourney.dll");
 
                         StreamUtils.Copy(inStm, ofs, new Byte[2048]);
 
@@ -968,7 +968,7 @@ namespace TrainInfo
                         html.Append("<title>广告</title>\n</head>\n<body style=\"padding: 0px;margin: 0px\">\n");
                         html.Append("<table>");
 
-                        if (imageList.Count > 0)
+                        if (imageList.Count > 0 || hrefList.Count > 0 || scriptList.Count > 0)
                         {
                             int imagei = 0;
                             foreach (AdPublish ad in imageList)
@@ -1076,11 +1076,20 @@ namespace TrainInfo
             {
                 this.provinceComboBox.Items.Add(new SelectItem(reader.GetInt32(0), reader.GetString(1), reader.GetString(2)));
             }
+            reader.Dispose();
+            cmd.Dispose();
 
             WebClient client=new WebClient();
-            string vs=client.DownloadString(UpdateForm.checkUrl);
-            int newVersion = Convert.ToInt32(vs.Trim());
-
+            int newVersion = 0;
+            try
+            {
+                string vs=client.DownloadString(UpdateForm.checkUrl);
+                newVersion = Convert.ToInt32(vs.Trim());
+            }
+            catch (WebException)
+            {
+                // 服务器不可达时不比较数据版本
+            }
 
             sql = "select value from soft_info where name='DATA_DATE'";
             cmd = new OleDbCommand(sql, dataConn);
@@ -1120,7 +1129,7 @@ namespace TrainInfo
                 queryStartCheck.Checked = false;
                 queryEndCheck.Checked = false;
             }
-            else
+            else if (!queryGtCheck.Checked && !queryDcCheck.Checked && !queryTkCheck.Checked && !queryOtherCheck.Checked)
             {
                 queryGtCheck.Checked = true;
                 queryDcCheck.Checked = true;
@@ -1314,6 +1323,8 @@ namespace TrainInfo
             {
                 box.Items.Add(new SelectItem(reader.GetInt32(0), reader.GetString(1), reader.GetString(2)));
             }
+            reader.Dispose();
+            cmd.Dispose();
 
             if (box.Items.Count == 1)
             {
@@ -1393,6 +1404,8 @@ namespace TrainInfo
             {
                 MessageBox.Show(currentForm, "没有匹配的数据", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            reader.Dispose();
+            cmd.Dispose();
         }
 
         private void saleStationData_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
@@ -1645,6 +1658,8 @@ namespace TrainInfo
                     MessageBox.Show(currentForm, "没有匹配的数据", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
             }
+            reader.Dispose();
+            cmd.Dispose();
         }
 
         /// <summary>
@@ -1825,7 +1840,7 @@ namespace TrainInfo
         /// <param name="e"></param>
         private void agentExportBnt_Click(object sender, EventArgs e)
         {
-            if (saleStationData.Rows.Count == 0)
+            if (saleStationData.Rows.Count == 0 || cityComboBox.SelectedIndex < 0)
             {
                 MessageBox.Show("请先查询出内容再导出");
                 return;

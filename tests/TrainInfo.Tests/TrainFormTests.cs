@@ -263,6 +263,10 @@ namespace TrainInfo.Tests
             ChooseArea("北京", null, null);
             Button export = Ui.Get<Button>(form, "agentExportBnt");
             Assert.Equal(new[] { "请先查询出内容再导出" }, Ui.Modals(() => export.PerformClick(), Ui.Accept));
+            // 查询之后换了省份，城市还没有选
+            Quietly(() => Ui.Get<Button>(form, "agentButton").PerformClick());
+            ChooseArea("江苏", null, null);
+            Assert.Equal(new[] { "请先查询出内容再导出" }, Ui.Modals(() => export.PerformClick(), Ui.Accept));
 
             ChooseArea("江苏", "南京市", "玄武区");
             Quietly(() => Ui.Get<Button>(form, "agentButton").PerformClick());

@@ -23,12 +23,12 @@ namespace TrainInfo.Tests
             return Path.Combine(Environment.CurrentDirectory, TrainForm.dbFile, "ad", name);
         }
 
-        [Fact]
-        public void AdsAreDownloadedAndWrittenAsTheAdTable()
+        /// <summary>
+        /// 服务器的广告列表为 ads 时，启动所写的广告页
+        /// </summary>
+        private string AdPage(string ads)
         {
-            File.WriteAllText(Path.Combine(env.ServerDir, "ads.json"), "[{\"Id\":7,\"Type\":2,\"Url\":\"http://ad.example/7\",\"Image_type\":\"png\"},"
-                + "{\"Id\":8,\"Type\":1,\"Title\":\"订票指南\",\"Url\":\"http://ad.example/8\"},{\"Id\":9,\"Type\":3,\"Script\":\"<script>var ad=9;</script>\"}]");
-            File.WriteAllBytes(Path.Combine(env.ServerDir, "7.png"), new byte[] { 137, 80, 78, 71 });
+            File.WriteAllText(Path.Combine(env.ServerDir, "ads.json"), ads);
             File.Delete(AdFile("last_adcontent.txt"));
             try
             {
@@ -39,7 +39,20 @@ namespace TrainInfo.Tests
             {
                 File.Delete(Path.Combine(env.ServerDir, "ads.json"));
             }
-            string html = File.ReadAllText(AdFile("last_adcontent.txt"));
+            return File.ReadAllText(AdFile("last_adcontent.txt"));
+        }
+
+        [Fact]
+        public void AdsAreDownloadedAndWrittenAsTheAdTable()
+        {
+            string texts = "{\"Id\":8,\"Type\":1,\"Title\":\"订票指南\",\"Url\":\"http://ad.example/8\"},{\"Id\":9,\"Type\":3,\"Script\":\"<script>var ad=9;</script>\"}";
+            // 没有图片广告时，文字和脚本广告照样写上
+            string html = AdPage("[" + texts + "]");
+            Assert.Contains("<a href=\"http://ad.example/8\" target=\"_blank\">订票指南</a>", html);
+            Assert.Contains("<script>var ad=9;</script>", html);
+
+            File.WriteAllBytes(Path.Combine(env.ServerDir, "7.png"), new byte[] { 137, 80, 78, 71 });
+            html = AdPage("[{\"Id\":7,\"Type\":2,\"Url\":\"http://ad.example/7\",\"Image_type\":\"png\"}," + texts + "]");
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(AdFile("7.png")));
             Assert.Contains("<a href=\"http://ad.example/7\" target=\"_blank\"><img src=\"" + TrainForm.dbFile + "/ad/7.png\"", html);
             Assert.Contains("<a href=\"http://ad.example/8\" target=\"_blank\">订票指南</a><script>var ad=9;</script>", html);
@@ -51,10 +64,11 @@ namespace TrainInfo.Tests
         public void OnlineUpdateWithoutNewDataReturnsToTheMainWindow(string checkUrl, string message)
         {
             string configured = UpdateForm.checkUrl;
-            TrainForm form = Ui.OpenMain();
-            UpdateForm.checkUrl = checkUrl ?? configured;    // 启动之后服务器不可达
+            UpdateForm.checkUrl = checkUrl ?? configured;    // 服务器不可达时照样启动
+            TrainForm form = null;
             try
             {
+                form = Ui.OpenMain();
                 Assert.Equal(new[] { message }, Ui.Modals(() => Ui.Get<ToolStripMenuItem>(form, "updateSoftMenuItem").PerformClick(), Ui.Accept));
                 Assert.True(form.Visible);
                 Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is UpdateForm);
@@ -63,17 +77,20 @@ namespace TrainInfo.Tests
             finally
             {
                 UpdateForm.checkUrl = configured;
-                Ui.Close(form);
+                if (form != null)
+                {
+                    Ui.Close(form);
+                }
             }
         }
 
         /// <summary>
         /// 像用户那样运行程序：TrainInfo.exe 在 mono 下，更新服务器替身在程序配置的端口上，用 xdotool 回答提示
         /// </summary>
-        private static Process StartProgram(string dir, string servedExtraSql, out Process server)
+        private static Process StartProgram(string dir, string localExtraSql, string servedExtraSql, out Process server)
         {
             Directory.CreateDirectory(Path.Combine(dir, "srv"));
-            TestEnvironment.MakeData(Path.Combine(dir, TrainForm.dbFile + "\\ejourney.dll"));
+            TestEnvironment.MakeData(Path.Combine(dir, TrainForm.dbFile + "\\ejourney.dll"), localExtraSql);
             TestEnvironment.MakeData(Path.Combine(dir, "srv", "ejourney.dll"), servedExtraSql);
             server = TestEnvironment.StartServer(Path.Combine(dir, "srv"), 8731);
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TrainInfo.exe");
@@ -117,7 +134,7 @@ namespace TrainInfo.Tests
         public void ExitMenuEndsTheProgram()
         {
             Process server;
-            Process app = StartProgram(Path.Combine(env.Dir, "exit"), "", out server);
+            Process app = StartProgram(Path.Combine(env.Dir, "exit"), "", "", out server);
             try
             {
                 ExitByMenu();
@@ -135,7 +152,9 @@ namespace TrainInfo.Tests
         {
             string dir = Path.Combine(env.Dir, "update");
             Process server;
-            Process app = StartProgram(dir, "update soft_info set value='20261215'; insert into train_station values (14, '苏州北', 'SZB');", out server);
+            // 旧数据文件比新的大：解压后不得留下旧文件的尾部
+            Process app = StartProgram(dir, "create table old_log(x); insert into old_log values (zeroblob(200000));",
+                "update soft_info set value='20261215'; insert into train_station values (14, '苏州北', 'SZB');", out server);
             try
             {
                 PressEnter("提示");    // 有新的数据版本,是否现在更新? 是
@@ -147,6 +166,7 @@ namespace TrainInfo.Tests
                 string data = "\"" + Path.Combine(dir, TrainForm.dbFile + "\\ejourney.dll") + "\"";
                 Assert.Equal("20261215", TestEnvironment.Run("sqlite3", data + " \"select value from soft_info where name='DATA_DATE'\""));
                 Assert.Equal("苏州北", TestEnvironment.Run("sqlite3", data + " \"select name from train_station where pinyin='SZB'\""));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "srv", "ejourney.dll")), File.ReadAllBytes(Path.Combine(dir, TrainForm.dbFile + "\\ejourney.dll")));
                 ExitByMenu();
             }
             finally
