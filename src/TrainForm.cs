@@ -1631,24 +1631,24 @@ namespace TrainInfo
 
                     int sw_num = reader.GetInt32(12) - reader.GetInt32(11);
                     int td_num = reader.GetInt32(14) - reader.GetInt32(13);
-                    int gj_num = reader.GetInt32(16) - reader.GetInt32(15);
-                    int rw_num = reader.GetInt32(18) - reader.GetInt32(17);
-                    int yw_num = reader.GetInt32(20) - reader.GetInt32(19);
-                    int yw_num2 = reader.GetInt32(22) - reader.GetInt32(21);
-                    int yw_num3 = reader.GetInt32(24) - reader.GetInt32(23);
-                    int yw_num4 = reader.GetInt32(26) - reader.GetInt32(25);
-                    int rz_num = reader.GetInt32(28) - reader.GetInt32(27);
-                    int yz_num = reader.GetInt32(30) - reader.GetInt32(29);
-                    int yd_num = reader.GetInt32(32) - reader.GetInt32(31);
-                    int ed_num = reader.GetInt32(34) - reader.GetInt32(33);
-                    int wz_num = reader.GetInt32(36) - reader.GetInt32(35);
+                    int yd_num = reader.GetInt32(16) - reader.GetInt32(15);
+                    int ed_num = reader.GetInt32(18) - reader.GetInt32(17);
+                    int gjrw_up_num = reader.GetInt32(20) - reader.GetInt32(19);
+                    int gjrw_down_num = reader.GetInt32(22) - reader.GetInt32(21);
+                    int rw_up_num = reader.GetInt32(24) - reader.GetInt32(23);
+                    int rw_down_num = reader.GetInt32(26) - reader.GetInt32(25);
+                    int yw_up_num = reader.GetInt32(28) - reader.GetInt32(27);
+                    int yw_middle_num = reader.GetInt32(30) - reader.GetInt32(29);
+                    int yw_down_num = reader.GetInt32(32) - reader.GetInt32(31);
+                    int rz_num = reader.GetInt32(34) - reader.GetInt32(33);
+                    int yz_num = reader.GetInt32(36) - reader.GetInt32(35);
 
-                    String rw_nums = (yw_num > 0 ? yw_num.ToString() : "-") + "/" + (yw_num2 > 0 ? yw_num2.ToString() : "-");
-                    String yw_nums = (yw_num3 > 0 ? yw_num3.ToString() : "-") + "/" + (yw_num4 > 0 ? yw_num4.ToString() : "-");
-                    String yz_nums = (rz_num > 0 ? rz_num.ToString() : "-") + "/" + (yz_num > 0 ? yz_num.ToString() : "-") + "/" + (yd_num > 0 ? yd_num.ToString() : "-");
+                    String gjrw_nums = (gjrw_up_num > 0 ? gjrw_up_num.ToString() : "-") + "/" + (gjrw_down_num > 0 ? gjrw_down_num.ToString() : "-");
+                    String rw_nums = (rw_up_num > 0 ? rw_up_num.ToString() : "-") + "/" + (rw_down_num > 0 ? rw_down_num.ToString() : "-");
+                    String yw_nums = (yw_up_num > 0 ? yw_up_num.ToString() : "-") + "/" + (yw_middle_num > 0 ? yw_middle_num.ToString() : "-") + "/" + (yw_down_num > 0 ? yw_down_num.ToString() : "-");
 
-                    data.Rows.Add(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(4), reader.GetString(5), reader.GetString(8), reader.GetString(9), DispTime, sw_num > 0 ? sw_num.ToString() : "-", td_num > 0 ? td_num.ToString() : "-", rw_nums,
-                        yw_nums, yz_nums, gj_num > 0 ? gj_num.ToString() : "-", rw_num > 0 ? rw_num.ToString() : "-", ed_num > 0 ? ed_num.ToString() : "-", wz_num > 0 ? wz_num.ToString() : "-");
+                    data.Rows.Add(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(4), reader.GetString(5), reader.GetString(8), reader.GetString(9), DispTime, sw_num > 0 ? sw_num.ToString() : "-", td_num > 0 ? td_num.ToString() : "-", gjrw_nums,
+                        rw_nums, yw_nums, yd_num > 0 ? yd_num.ToString() : "-", ed_num > 0 ? ed_num.ToString() : "-", rz_num > 0 ? rz_num.ToString() : "-", yz_num > 0 ? yz_num.ToString() : "-");
 
                 }
 
