@@ -46,7 +46,7 @@ namespace TrainInfo
         /// <summary>
         /// 软件安装包数据文件目录
         /// </summary>
-        public static string dbFile = 
+        public static string dbDir = 
             Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\jalrirex";
         /// <summary>
         /// 软件安装包数据文件Access密码表达式值
@@ -85,7 +85,7 @@ namespace TrainInfo
                     {
                         ZipEntry ze = zf.GetEntry("ejourney.dll");
                         Stream inStm = zf.GetInputStream(ze.ZipFileIndex);
-                        FileStream ofs = File.Create(dbFile + "\\ejourney.dll");
+                        FileStream ofs = File.Create(dbDir + "\\ejourney.dll");
 
                         StreamUtils.Copy(inStm, ofs, new Byte[2048]);
 
@@ -119,9 +119,9 @@ namespace TrainInfo
 
             locationBrowser.Navigate("http://www.train-query.example");
 
-            if (File.Exists(dbFile + "/ad/last_adcontent.txt"))
+            if (File.Exists(dbDir + "/ad/last_adcontent.txt"))
             {
-                StreamReader sr = File.OpenText(dbFile + "/ad/last_adcontent.txt");
+                StreamReader sr = File.OpenText(dbDir + "/ad/last_adcontent.txt");
                 adWebBrowser.DocumentText = sr.ReadToEnd();
                 sr.Close();
             }
@@ -927,9 +927,9 @@ namespace TrainInfo
 
                 if (data != null && data.Trim().Length > 0)
                 {
-                    if (!System.IO.Directory.Exists(dbFile + "/ad"))
+                    if (!System.IO.Directory.Exists(dbDir + "/ad"))
                     {
-                        System.IO.Directory.CreateDirectory(dbFile + "/ad");
+                        System.IO.Directory.CreateDirectory(dbDir + "/ad");
                     }
 
                     List<AdPublish> adlist = JsonConvert.DeserializeObject<List<AdPublish>>(data);
@@ -949,7 +949,7 @@ namespace TrainInfo
                                 byte[] imageData = client.DownloadData(new System.Uri(UpdateForm.updateAdImageUrl + ad.Id));
                                 if (imageData.Length > 0)
                                 {
-                                    String filePath = dbFile + "/ad/" + ad.Id + "." + ad.Image_type;
+                                    String filePath = dbDir + "/ad/" + ad.Id + "." + ad.Image_type;
                                     System.IO.FileStream fs = System.IO.File.Create(filePath);
                                     fs.Write(imageData, 0, imageData.Length);
                                     fs.Close();
@@ -1041,7 +1041,7 @@ namespace TrainInfo
 
                         html.Append("</table>\n</body>\n</html>");
 
-                        System.IO.File.WriteAllText(dbFile + "/ad/last_adcontent.txt", html.ToString());
+                        System.IO.File.WriteAllText(dbDir + "/ad/last_adcontent.txt", html.ToString());
                     }
                 }
             }
@@ -1062,7 +1062,7 @@ namespace TrainInfo
             this.queryDate.MinDate = DateTime.Now;
 
             dataConn = new OleDbConnection(
-                "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dbFile + "\\" +
+                "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dbDir + "\\" +
                 "ejourney.dll"
                 + ";Mode=Share Deny Write;" +
                 "Persist Security Info=False;Jet OLEDB:Database Password=" + userValue);

@@ -27,7 +27,7 @@ namespace TrainInfo.Tests
         {
             Directory.CreateDirectory(ServerDir);
             MakeData(Path.Combine(ServerDir, "ejourney.dll"));
-            MakeData(Path.Combine(Dir, TrainForm.dbFile + "\\ejourney.dll"));
+            MakeData(Path.Combine(Dir, TrainForm.dbDir + "\\ejourney.dll"));
             Environment.CurrentDirectory = Dir;
             server = StartServer(ServerDir, new Uri(UpdateForm.checkUrl).Port);
         }

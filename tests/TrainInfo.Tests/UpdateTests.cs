@@ -20,7 +20,7 @@ namespace TrainInfo.Tests
 
         private static string AdFile(string name)
         {
-            return Path.Combine(Environment.CurrentDirectory, TrainForm.dbFile, "ad", name);
+            return Path.Combine(Environment.CurrentDirectory, TrainForm.dbDir, "ad", name);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace TrainInfo.Tests
             File.WriteAllBytes(Path.Combine(env.ServerDir, "7.png"), new byte[] { 137, 80, 78, 71 });
             html = AdPage("[{\"Id\":7,\"Type\":2,\"Url\":\"http://ad.example/7\",\"Image_type\":\"png\"}," + texts + "]");
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(AdFile("7.png")));
-            Assert.Contains("<a href=\"http://ad.example/7\" target=\"_blank\"><img src=\"" + TrainForm.dbFile + "/ad/7.png\"", html);
+            Assert.Contains("<a href=\"http://ad.example/7\" target=\"_blank\"><img src=\"" + TrainForm.dbDir + "/ad/7.png\"", html);
             Assert.Contains("<a href=\"http://ad.example/8\" target=\"_blank\">订票指南</a><script>var ad=9;</script>", html);
         }
 
@@ -90,7 +90,7 @@ namespace TrainInfo.Tests
         private static Process StartProgram(string dir, string localExtraSql, string servedExtraSql, out Process server)
         {
             Directory.CreateDirectory(Path.Combine(dir, "srv"));
-            TestEnvironment.MakeData(Path.Combine(dir, TrainForm.dbFile + "\\ejourney.dll"), localExtraSql);
+            TestEnvironment.MakeData(Path.Combine(dir, TrainForm.dbDir + "\\ejourney.dll"), localExtraSql);
             TestEnvironment.MakeData(Path.Combine(dir, "srv", "ejourney.dll"), servedExtraSql);
             server = TestEnvironment.StartServer(Path.Combine(dir, "srv"), 8731);
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TrainInfo.exe");
@@ -163,10 +163,10 @@ namespace TrainInfo.Tests
                 PressEnter("提示");    // 下载完成，程序将重新启动
                 Assert.True(app.WaitForExit(10000));
                 Ui.WaitFor(() => !File.Exists(Path.Combine(dir, "train_update.txt")));
-                string data = "\"" + Path.Combine(dir, TrainForm.dbFile + "\\ejourney.dll") + "\"";
+                string data = "\"" + Path.Combine(dir, TrainForm.dbDir + "\\ejourney.dll") + "\"";
                 Assert.Equal("20261215", TestEnvironment.Run("sqlite3", data + " \"select value from soft_info where name='DATA_DATE'\""));
                 Assert.Equal("苏州北", TestEnvironment.Run("sqlite3", data + " \"select name from train_station where pinyin='SZB'\""));
-                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "srv", "ejourney.dll")), File.ReadAllBytes(Path.Combine(dir, TrainForm.dbFile + "\\ejourney.dll")));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "srv", "ejourney.dll")), File.ReadAllBytes(Path.Combine(dir, TrainForm.dbDir + "\\ejourney.dll")));
                 ExitByMenu();
             }
             finally
