@@ -191,7 +191,7 @@ namespace TrainInfo
         private ToolStripMenuItem SystemToolStripMenu;
         private ToolStripMenuItem ExitToolStripMenuItem;
         private Button agentExportBnt;
-        private ToolStripMenuItem baoToolStripMenuItem;
+        private ToolStripMenuItem helpToolStripMenuItem;
         private ToolStripMenuItem aboutToolStripMenuItem;
         private ToolStripMenuItem updateSoftMenuItem;
         private DataGridViewTextBoxColumn id;
@@ -284,7 +284,7 @@ namespace TrainInfo
             this.topMenuStrip = new MenuStrip();
             this.SystemToolStripMenu = new ToolStripMenuItem();
             this.ExitToolStripMenuItem = new ToolStripMenuItem();
-            this.baoToolStripMenuItem = new ToolStripMenuItem();
+            this.helpToolStripMenuItem = new ToolStripMenuItem();
             this.aboutToolStripMenuItem = new ToolStripMenuItem();
             this.updateSoftMenuItem = new ToolStripMenuItem();
             this.SystemMenuItem = new ToolStripMenuItem();
@@ -704,7 +704,7 @@ namespace TrainInfo
             this.saleStationData.Size = new Size(776, 346);
             this.saleStationData.TabIndex = 1;
             this.saleStationData.CellDoubleClick += new DataGridViewCellEventHandler(this.saleStationData_CellDoubleClick);
-            this.saleStationData.CellMouseEnter += new DataGridViewCellEventHandler(this.saleStationData_CellMouseClick);
+            this.saleStationData.CellMouseEnter += new DataGridViewCellEventHandler(this.saleStationData_CellMouseEnter);
             this.name.DataPropertyName = "name";
             this.name.HeaderText = "名称";
             this.name.MinimumWidth = 80;
@@ -812,7 +812,7 @@ namespace TrainInfo
             this.topMenuStrip.Items.AddRange(new ToolStripItem[]
             {
             this.SystemToolStripMenu,
-            this.baoToolStripMenuItem
+            this.helpToolStripMenuItem
             });
             this.topMenuStrip.Location = new Point(0, 0);
             this.topMenuStrip.Name = "topMenuStrip";
@@ -830,14 +830,14 @@ namespace TrainInfo
             this.ExitToolStripMenuItem.Size = new Size(94, 22);
             this.ExitToolStripMenuItem.Text = "退出";
             this.ExitToolStripMenuItem.Click += new EventHandler(this.ExitToolStripMenuItem_Click);
-            this.baoToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[]
+            this.helpToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[]
             {
             this.aboutToolStripMenuItem,
             this.updateSoftMenuItem
             });
-            this.baoToolStripMenuItem.Name = "baoToolStripMenuItem";
-            this.baoToolStripMenuItem.Size = new Size(41, 20);
-            this.baoToolStripMenuItem.Text = "帮助";
+            this.helpToolStripMenuItem.Name = "helpToolStripMenuItem";
+            this.helpToolStripMenuItem.Size = new Size(41, 20);
+            this.helpToolStripMenuItem.Text = "帮助";
             this.aboutToolStripMenuItem.Name = "aboutToolStripMenuItem";
             this.aboutToolStripMenuItem.Size = new Size(118, 22);
             this.aboutToolStripMenuItem.Text = "关于";
@@ -1469,7 +1469,7 @@ namespace TrainInfo
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void saleStationData_CellMouseClick(object sender, DataGridViewCellEventArgs e)
+        private void saleStationData_CellMouseEnter(object sender, DataGridViewCellEventArgs e)
         {
             cRowIndex = e.RowIndex;
             cColumnIndex = e.ColumnIndex;

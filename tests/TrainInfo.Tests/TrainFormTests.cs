@@ -290,7 +290,7 @@ namespace TrainInfo.Tests
             Assert.Equal(2, tabs.SelectedIndex);
 
             tabs.SelectedIndex = 1;
-            Ui.Call(form, "saleStationData_CellMouseClick", grid, new DataGridViewCellEventArgs(1, 0));
+            Ui.Call(form, "saleStationData_CellMouseEnter", grid, new DataGridViewCellEventArgs(1, 0));
             Ui.Click(grid.Columns[1].ContextMenuStrip.Items[0]);
             Assert.Equal(2, tabs.SelectedIndex);
         }
