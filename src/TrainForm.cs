@@ -66,7 +66,7 @@ namespace TrainInfo
         private IContainer components = null;
         private static int cRowIndex = -1;
         private static int cColumnIndex = -1;
-        private static object isRun = new Object();
+        private static object stationRun = new Object();
 
         private static object numberRun = new Object();
 
@@ -921,9 +921,9 @@ namespace TrainInfo
                 Encoding enc = Encoding.GetEncoding("utf-8");
                 string data = enc.GetString(bdata);
 
-                int lastIndex = data.IndexOf('[');
-                if (lastIndex >= 0)
-                    data = data.Substring(lastIndex);
+                int startIndex = data.IndexOf('[');
+                if (startIndex >= 0)
+                    data = data.Substring(startIndex);
 
                 if (data != null && data.Trim().Length > 0)
                 {
@@ -1233,7 +1233,7 @@ namespace TrainInfo
          */
         private static void updateStationCombobox(ComboBox box, String input)
         {
-            lock (isRun)
+            lock (stationRun)
             {
                 box.Items.Clear();
 
@@ -1270,7 +1270,7 @@ namespace TrainInfo
 
                 String sql = "select id,train_number from train_number where train_number like @num order by id";
                 OleDbCommand cmd = new OleDbCommand(sql, dataConn);
-                cmd.Parameters.Add("name", "%" + input + "%");
+                cmd.Parameters.Add("num", "%" + input + "%");
                 OleDbDataReader reader = cmd.ExecuteReader();
 
                 box.BeginUpdate();
@@ -1907,10 +1907,10 @@ namespace TrainInfo
             if (e.RowIndex >= 0)
             {
                 DataGridViewRow row = trainScheduleGrid.Rows[e.RowIndex];
-                int trainScheduleId = (int)row.Cells[0].Value;
+                int nid = (int)row.Cells[0].Value;
                 String number = (String)row.Cells[1].Value;
                 String name = (String)row.Cells[2].Value;
-                ScheduleDetail detail = new ScheduleDetail(number+"("+name+")", trainScheduleId);
+                ScheduleDetail detail = new ScheduleDetail(number+"("+name+")", nid);
                 detail.ShowDialog();
             }
         }
