@@ -903,10 +903,8 @@ namespace TrainInfo
                     return;
                 }
                 string mac = "";
-                NetworkInterface[] array = interfaces;
-                for (int i = 0; i < array.Length; i++)
+                foreach (NetworkInterface adapter in interfaces)
                 {
-                    NetworkInterface adapter = array[i];
                     IPInterfaceProperties ipp = adapter.GetIPProperties();
                     PhysicalAddress address = adapter.GetPhysicalAddress();
                     mac = address.ToString();
@@ -1671,11 +1669,11 @@ namespace TrainInfo
         {
             if (startStation.SelectedIndex >= 0 && endStation.SelectedIndex >= 0)
             {
-                String start=((SelectItem)startStation.SelectedItem).ToString();
-                String end = ((SelectItem)endStation.SelectedItem).ToString();
+                String start=startStation.SelectedItem.ToString();
+                String end = endStation.SelectedItem.ToString();
 
                 bool isMiddle = middleCheck.Checked;
-                String middle = middleStation.SelectedIndex >= 0 ? ((SelectItem)middleStation.SelectedItem).ToString() : "";
+                String middle = middleStation.SelectedIndex >= 0 ? middleStation.SelectedItem.ToString() : "";
 
                 String sql="select n.id as objid,n.train_number as code,n.name as tname,t1.id as sid,"
                             + "t1.name as sname,s1.leave_time as stime,"
